@@ -1,0 +1,2 @@
+@echo off
+%windir%\Sysnative\schtasks.exe /create /tn DMTask /tr "\"%~dp0EasySettings.exe\"" /sc onlogon /f

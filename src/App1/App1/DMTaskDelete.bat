@@ -1,0 +1,2 @@
+@echo off
+schtasks /delete /tn DMTask /f
