@@ -136,7 +136,6 @@ namespace helpinstall
                 }
             }
 
-            var is64bit = string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")) == false;
             var folderPath = System.IO.Path.GetDirectoryName(Context.Parameters["assemblypath"]);
 
 
@@ -181,8 +180,6 @@ namespace helpinstall
 
         private void Installer_OnAfterUninstall(object sender, InstallEventArgs e)
         {
-            var is64bit = string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")) == false;
-            var folderPath = System.IO.Path.GetDirectoryName(Context.Parameters["assemblypath"]);
             DirectoryInfo dir = new DirectoryInfo(@"C:\Users");
 
             DirectoryInfo[] diArr = dir.GetDirectories();
