@@ -63,8 +63,8 @@ namespace helpinstall
 
         private void Installer_AfterInstall(object sender, InstallEventArgs e)
         {
-            var is64bit = string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")) == false;
-            var folderPath = System.IO.Path.GetDirectoryName(Context.Parameters["assemblypath"]);
+            var is64bit = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")) == false;
+            var folderPath = Path.GetDirectoryName(Context.Parameters["assemblypath"]);
 
 
             var taskAddBatPath = folderPath + "\\" + (is64bit ? "DMTaskAdd64.bat" : "DMTaskAdd.bat");
@@ -136,7 +136,7 @@ namespace helpinstall
                 }
             }
 
-            var folderPath = System.IO.Path.GetDirectoryName(Context.Parameters["assemblypath"]);
+            var folderPath = Path.GetDirectoryName(Context.Parameters["assemblypath"]);
 
 
             //1. 작업 예약
